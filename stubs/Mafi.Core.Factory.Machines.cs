@@ -51,18 +51,46 @@ public class MachineProtoBuilder
         {
         }
 
-        public State Description(string description) { Proto.Description = description; return this; }
+        public State Description(string description)
+        {
+            Proto.Description = description;
+            return this;
+        }
 
-        public State SetCost(Costs costs) { Proto.Costs = costs; return this; }
+        public State SetCost(Costs costs)
+        {
+            Proto.Costs = costs;
+            return this;
+        }
 
-        public State SetElectricityConsumption(Electricity power) { Proto.ElectricityConsumption = power; return this; }
+        public State SetElectricityConsumption(Electricity power)
+        {
+            Proto.ElectricityConsumption = power;
+            return this;
+        }
 
-        public State SetCategories(params Proto.ID[] categories) { Proto.Categories = categories; return this; }
+        public State SetCategories(params Proto.ID[] categories)
+        {
+            Proto.Categories = categories;
+            return this;
+        }
 
-        public State SetLayout(params string[] layout) { Proto.Layout = layout; return this; }
+        public State SetLayout(params string[] layout)
+        {
+            Proto.Layout = layout;
+            return this;
+        }
 
-        public State SetPrefabPath(string prefabPath) { Proto.PrefabPath = prefabPath; return this; }
+        public State SetPrefabPath(string prefabPath)
+        {
+            Proto.PrefabPath = prefabPath;
+            return this;
+        }
 
-        public State SetAnimationParams(AnimationParams animationParams) { Proto.AnimationParams = animationParams; return this; }
+        public State SetAnimationParams(AnimationParams animationParams)
+        {
+            Proto.AnimationParams = animationParams;
+            return this;
+        }
     }
 }

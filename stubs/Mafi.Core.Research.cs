@@ -49,14 +49,34 @@ public class ResearchNodeProtoBuilder
         {
         }
 
-        public State Description(string description) { Proto.Description = description; return this; }
+        public State Description(string description)
+        {
+            Proto.Description = description;
+            return this;
+        }
 
-        public State SetGridPosition(Vector2i position) { Proto.GridPosition = position; return this; }
+        public State SetGridPosition(Vector2i position)
+        {
+            Proto.GridPosition = position;
+            return this;
+        }
 
-        public State AddParents(params ResearchNodeProto[] parents) { Proto.Parents.AddRange(parents); return this; }
+        public State AddParents(params ResearchNodeProto[] parents)
+        {
+            Proto.Parents.AddRange(parents);
+            return this;
+        }
 
-        public State AddMachineToUnlock(MachineProto.ID id) { Proto.Unlocks.Add(id); return this; }
+        public State AddMachineToUnlock(MachineProto.ID id)
+        {
+            Proto.Unlocks.Add(id);
+            return this;
+        }
 
-        public State AddRecipeToUnlock(RecipeProto.ID id) { Proto.Unlocks.Add(id); return this; }
+        public State AddRecipeToUnlock(RecipeProto.ID id)
+        {
+            Proto.Unlocks.Add(id);
+            return this;
+        }
     }
 }
