@@ -14,7 +14,7 @@ public sealed class TorvaRelMod : IMod, IDisposable
     /// <summary>
     /// Static so Dispose can unpatch whatever instance applied the patches.
     /// </summary>
-    private static Harmony? m_harmony;
+    private static Harmony? s_harmony;
     private static bool s_patchesApplied;
 
     public bool IsUiOnly => false;
@@ -48,8 +48,8 @@ public sealed class TorvaRelMod : IMod, IDisposable
         if (!s_patchesApplied)
         {
             s_patchesApplied = true;
-            m_harmony = new Harmony("com.torvarel.mod");
-            WasteRecyclerVisualPatches.ApplyPatches(m_harmony);
+            s_harmony = new Harmony("com.torvarel.mod");
+            WasteRecyclerVisualPatches.ApplyPatches(s_harmony);
         }
 
         // Patches are applied before data registration; the data itself does not depend on them.
@@ -68,8 +68,8 @@ public sealed class TorvaRelMod : IMod, IDisposable
     {
         // Only patches made under this Harmony ID are removed, leaving other mods' patches in
         // place.
-        m_harmony?.UnpatchAll("com.torvarel.mod");
-        m_harmony = null;
+        s_harmony?.UnpatchAll("com.torvarel.mod");
+        s_harmony = null;
         s_patchesApplied = false;
     }
 
