@@ -57,7 +57,7 @@ public class WasteRecyclerData : IModData
             .AddOutput(40, Ids.Products.Sludge, "S"), machine, 120.Seconds());
 
         // Research node — requires Research Lab 3 and unlocks the Waste Recycler.
-        ResearchNodeProto wasteRecyclerNode = protosDb
+        ResearchNodeProto researchLab3Node = protosDb
             .GetOrThrow<ResearchNodeProto>(Ids.Research.ResearchLab3);
 
         // The 20 is passed through as the node's research parameter; costs scale from it per game
@@ -66,7 +66,7 @@ public class WasteRecyclerData : IModData
             .Start("Waste Recycler", ColibriIds.Research.WasteRecycler, 20)
             .Description(description)
             .SetGridPosition(new Vector2i(64, 0))
-            .AddParents(wasteRecyclerNode)
+            .AddParents(researchLab3Node)
             .AddMachineToUnlock(ColibriIds.Machines.WasteRecycler)
             .AddRecipeToUnlock(ColibriIds.Recipes.WasteRecyclerSort)
             .BuildAndAdd();
