@@ -130,7 +130,7 @@ public class WasteRecyclerVisualMb : MonoBehaviour
         if (n.Contains("wood") || n.Contains("plank") || n.Contains("frame") || n.Contains("brown"))
             return new Color(BrownTintR, BrownTintG, BrownTintB, 1f);
         if (n.Contains("red") || n.Contains("crate") || n.Contains("box") || n.Contains("paint"))
-            return new Color(RedTintR, 0.1f, 0.1f, 1f);
+            return new Color(RedTintR, RedTintG, RedTintB, 1f);
 
         // Fallback: inspect the material's base color to guess what the original looks like.
         Color color = Color.white;
@@ -154,14 +154,14 @@ public class WasteRecyclerVisualMb : MonoBehaviour
 
         // Reddish = warm material → red paint.
         if (r > g + 0.1f && r > b + 0.1f && g < 0.45f && b < 0.45f)
-            return new Color(RedTintR, 0.1f, 0.1f, 1f);
+            return new Color(RedTintR, RedTintG, RedTintB, 1f);
 
         // Brownish = wood → brown. Wood is R>G>B with R-B difference > 0.1.
         if (r > g && g > b && (r - b) > 0.1f && b < 0.45f)
             return new Color(BrownTintR, BrownTintG, BrownTintB, 1f);
 
         // Default: neutral gray/steel-ish.
-        return new Color(NeutralTintR, NeutralTintG, 0.50f, 1f);
+        return new Color(NeutralTintR, NeutralTintG, NeutralTintB, 1f);
     }
 
     /// <summary>
