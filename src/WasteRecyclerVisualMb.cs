@@ -82,8 +82,7 @@ public class WasteRecyclerVisualMb : MonoBehaviour
                         // clone per original and vanilla plants sharing that material are left
                         // untouched.
                         int key = src.GetInstanceID();
-                        Material cached;
-                        if (s_tintedCache.TryGetValue(key, out cached))
+                        if (s_tintedCache.TryGetValue(key, out Material cached))
                         {
                             mats[i] = cached;
                             any = true;
