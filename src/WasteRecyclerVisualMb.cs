@@ -176,7 +176,7 @@ public class WasteRecyclerVisualMb : MonoBehaviour
             if (tex == null && m.HasProperty("_MainTex")) tex = m.GetTexture("_MainTex");
 
             Texture2D t2d = tex as Texture2D;
-            if (t2d == null) return new Color(0f, 0f, 0f, 0f);
+            if (t2d == null) return Color.clear;
 
             int key = t2d.GetInstanceID();
             if (s_texAvgCache.TryGetValue(key, out Color val)) return val;
@@ -184,7 +184,7 @@ public class WasteRecyclerVisualMb : MonoBehaviour
             // Downsample to at most 8x8 via a temporary render texture and read it back.
             int w = Mathf.Min(t2d.width, 8);
             int h = Mathf.Min(t2d.height, 8);
-            if (w <= 0 || h <= 0) return new Color(0f, 0f, 0f, 0f);
+            if (w <= 0 || h <= 0) return Color.clear;
 
             var rt = RenderTexture.GetTemporary(w, h, 0, RenderTextureFormat.ARGB32);
             Graphics.Blit(t2d, rt);
@@ -210,14 +210,14 @@ public class WasteRecyclerVisualMb : MonoBehaviour
                 n++;
             }
             // A fully transparent texture is cached with the sentinel so it is not resampled.
-            if (n == 0) { s_texAvgCache[key] = new Color(0f, 0f, 0f, 0f); return s_texAvgCache[key]; }
+            if (n == 0) { s_texAvgCache[key] = Color.clear; return s_texAvgCache[key]; }
             Color avg = new Color(r / n, g / n, b / n, 1f);
             s_texAvgCache[key] = avg;
             return avg;
         }
         catch
         {
-            return new Color(0f, 0f, 0f, 0f);
+            return Color.clear;
         }
     }
 

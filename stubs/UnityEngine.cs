@@ -101,6 +101,7 @@ public readonly record struct Vector3(float x, float y, float z)
 public readonly record struct Color(float r, float g, float b, float a)
 {
     public static Color white => new Color(1f, 1f, 1f, 1f);
+    public static Color clear => new Color(0f, 0f, 0f, 0f);
 }
 
 public class Material : Object
